@@ -1,0 +1,7 @@
+namespace WindowsFormsApplication1
+{
+    public interface IFormView
+    {
+        void SetController(IMainInterface controller);
+    }
+}
