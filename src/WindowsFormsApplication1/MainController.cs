@@ -23,10 +23,10 @@ namespace WindowsFormsApplication1
         public bool ReivedData(SerialPort port, byte[] dataCompare)
         {
 
-            // Exactly 8 bytes are compared against the expected reply into a shared field, so each
-            // call overwrites the previous reply.
-            port.Read(result, 0, 8);
-            if (ByteArrayCompare(result, dataCompare))
+            // Up to 8 bytes are read into a shared field and compared against the expected reply;
+            // a shorter read never matches, as the rest of the field still holds the previous reply.
+            int count = port.Read(result, 0, 8);
+            if (count == 8 && ByteArrayCompare(result, dataCompare))
             {             
                 return true;
             }
@@ -263,12 +263,17 @@ namespace WindowsFormsApplication1
             else 
             {
                 cekchecksum = 0;
-                byte[] myData = new byte[17] { result3[3], result3[4], result3[5],
+                byte[] myData = new byte[33] { result3[3], result3[4], result3[5],
                 result3[6], result3[7], result3[8],
                 result3[9], result3[10], result3[11],
                 result3[12], result3[13], result3[14],
                 result3[15], result3[16], result3[17],
-                result3[18],cekchecksum};
+                result3[18], result3[19], result3[20],
+                result3[21], result3[22], result3[23],
+                result3[24], result3[25], result3[26],
+                result3[27], result3[28], result3[29],
+                result3[30], result3[31], result3[32],
+                result3[33],result3[34], cekchecksum};
 
                 return myData;
             }

@@ -57,7 +57,9 @@ namespace PH_01.Tests
                 pty.Reply(reply);
                 Assert.Equal(reply.Skip(3).Take(32).Concat(new byte[] { 1 }), pty.Controller.ReivedData_ModbusAddr256(pty.Port));
                 pty.Reply(BadCrc(Pty.Registers(3, 16)));
-                Assert.Equal(0, pty.Controller.ReivedData_ModbusAddr256(pty.Port).Last());
+                byte[] bad = pty.Controller.ReivedData_ModbusAddr256(pty.Port);
+                Assert.Equal(33, bad.Length);
+                Assert.Equal(0, bad[32]);
             }
         }
 
@@ -71,6 +73,9 @@ namespace PH_01.Tests
                 Assert.Equal(frame, pty.Sent());
                 pty.Reply(frame);
                 Assert.True(pty.Controller.ReivedData(pty.Port, frame));
+                // A short reply does not match on the bytes left from the one before.
+                pty.Reply(frame.Take(5).ToArray());
+                Assert.False(pty.Controller.ReivedData(pty.Port, frame));
                 pty.Reply(Pty.WithCrc(1, 6, 0, 5, 0x12, 0x35));
                 Assert.False(pty.Controller.ReivedData(pty.Port, frame));
             }
